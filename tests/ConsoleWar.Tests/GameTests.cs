@@ -82,9 +82,9 @@ public class GameTests
 
         terminal.ShootUntil(1);
         long music = DataLength("ConsoleWar-speaker2.wav");
-        terminal.WaitFor("Health :");
         Thread.Sleep(1000);
 
+        terminal.WaitFor("Health :");
         Assert.False(terminal.Ended);
         Assert.True(DataLength("ConsoleWar-speaker1.wav") > 0);
         Assert.True(DataLength("ConsoleWar-speaker2.wav") > music);
