@@ -420,7 +420,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
         Console.WriteLine($"Score : {score}\nDiffculty : {diffculty}.");
         Console.WriteLine("game over\npress enter to go to menu");
 
-        double extra = score / (mDif + 1 - diffculty);
+        double extra = (double)score / (mDif + 1 - diffculty);
         points += extra;
 
         ConsoleWar.Settings1.Default.Points = points;

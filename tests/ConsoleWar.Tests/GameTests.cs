@@ -98,7 +98,7 @@ public class GameTests
     }
 
     [Fact]
-    public void PointsAreEarnedAtEveryDiffcultySavedAcrossRunsAndReset()
+    public void PointsAreEarnedAtEveryDiffcultyWithoutRoundingSavedAcrossRunsAndReset()
     {
         using var first = new Terminal(2, 50);
         first.Keys("Enter");
@@ -108,12 +108,14 @@ public class GameTests
         first.ShootUntil(5);
         int score = int.Parse(Regex.Match(first.WaitFor("-- Result --"), @"Score : (\d+)\nDiffculty : 13\.").Groups[1].Value);
         first.Keys("Enter");
-        string points = $"Points : {score / 3}\n";
-        first.WaitFor(points + Menu);
+        first.WaitFor($"Points : {score / 3.0}\n" + Menu);
 
         first.Play(10);
-        first.WaitFor("-- Result --");
+        first.Keys("a");
+        first.ShootUntil(1);
+        int fewer = int.Parse(Regex.Match(first.WaitFor("-- Result --"), @"Score : (\d+)\nDiffculty : 10\.").Groups[1].Value);
         first.Keys("Enter");
+        string points = $"Points : {score / 3.0 + fewer / 6.0}\n";
         first.WaitFor(points + Menu);
         first.Keys("x");
 
