@@ -106,14 +106,14 @@ public class GameTests
         first.Play(13);
         first.Keys("a");
         first.ShootUntil(5);
-        int score = int.Parse(Regex.Match(first.WaitFor("-- Result --"), @"Score : (\d+)\nDiffculty : 13\.").Groups[1].Value);
+        int score = ResultScore(13);
         first.Keys("Enter");
         first.WaitFor($"Points : {score / 3.0}\n" + Menu);
 
         first.Play(10);
         first.Keys("a");
         first.ShootUntil(1);
-        int fewer = int.Parse(Regex.Match(first.WaitFor("-- Result --"), @"Score : (\d+)\nDiffculty : 10\.").Groups[1].Value);
+        int fewer = ResultScore(10);
         first.Keys("Enter");
         string points = $"Points : {score / 3.0 + fewer / 6.0}\n";
         first.WaitFor(points + Menu);
@@ -134,5 +134,8 @@ public class GameTests
         using var last = new Terminal(2, 50, first.Home);
         last.Keys("Enter");
         last.WaitFor("Points : 0\n" + Menu);
+
+        int ResultScore(int diffculty) =>
+            int.Parse(Regex.Match(first.WaitFor("-- Result --"), $@"Score : (\d+)\nDiffculty : {diffculty}\.").Groups[1].Value);
     }
 }
