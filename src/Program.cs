@@ -60,9 +60,9 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
         Console.WriteLine($"ConsoleWar (Version {version}) - Press any key to play.");
         Console.ReadKey();
 
-        bool speed = false;
+        bool monsterModify = false;
         bool aModify = false; // ammo is modifing?
-        bool player_killed = false;
+        bool strongMonsterModify = false;
         Console.Clear();
         int plrX = 0;
         int score = 0; // score
@@ -313,7 +313,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
 
             if (count % (150 / diffculty) == 0)
             {
-                if (!player_killed)
+                if (!strongMonsterModify)
                 {
 
                     foreach (var p in AmmoTouchEnemy)
@@ -326,7 +326,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     }
 
                     AmmoTouchEnemy.Clear();
-                    player_killed = true;
+                    strongMonsterModify = true;
                     foreach (var m in strongMonsters)
                     {
                         bool empty = true;
@@ -351,7 +351,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     strongMonsters = newStrongMonsters;
                     newStrongMonsters = new List<Point>();
 
-                    player_killed = false;
+                    strongMonsterModify = false;
                 }
 
                 if (Console.KeyAvailable)
@@ -366,7 +366,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     KeyPress(Console.ReadKey());
                 }
 
-                if (!speed)
+                if (!monsterModify)
 
                 {
 
@@ -381,7 +381,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     }
 
                     AmmoTouch.Clear();
-                    speed = true;
+                    monsterModify = true;
                     foreach (var m in monsters)
                     {
                         if (m.Y + 1 != Console.WindowHeight)
@@ -393,7 +393,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     monsters.Clear();
                     monsters = oldmonsters;
                     oldmonsters = new List<Point>();
-                    speed = false;
+                    monsterModify = false;
 
                 }
 
