@@ -73,11 +73,11 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
 
         // monster stuff
         List<Point> monsters = new List<Point>();
-        List<Point> oldmonsters = new List<Point>();
+        List<Point> newMonsters = new List<Point>();
         List<Point> Ammos = new List<Point>();
         List<Point> AmmoCopies = new List<Point>();
         List<Point> AmmoTouch = new List<Point>();
-        List<Point> AmmoTouchEnemy = new List<Point>();
+        List<Point> AmmoTouchStrong = new List<Point>();
         List<Point> strongMonsters = new List<Point>(); // strong monsters
         List<Point> newStrongMonsters = new List<Point>();
 
@@ -270,7 +270,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                 aModify = true;
 
                 var normalMonsters = new List<Point>(monsters);
-                var strongnomMonsters = new List<Point>(strongMonsters);
+                var strongMonstersCopy = new List<Point>(strongMonsters);
 
                 foreach (Point m in Ammos)
                 {
@@ -288,14 +288,14 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                         }
                     }
 
-                    foreach (var n in strongnomMonsters)
+                    foreach (var n in strongMonstersCopy)
                     {
                         if (n.Y == m.Y - 1 || n.Y == m.Y || n.Y == m.Y + 1)
                         {
                             if (n.X == m.X)
                             {
                                 goingAmmo = false;
-                                AmmoTouchEnemy.Add(n);
+                                AmmoTouchStrong.Add(n);
                             }
                         }
                     }
@@ -316,7 +316,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                 if (!strongMonsterModify)
                 {
 
-                    foreach (var p in AmmoTouchEnemy)
+                    foreach (var p in AmmoTouchStrong)
                     {
                         if (strongMonsters.Exists(t => t == p))
                         {
@@ -325,7 +325,7 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                         }
                     }
 
-                    AmmoTouchEnemy.Clear();
+                    AmmoTouchStrong.Clear();
                     strongMonsterModify = true;
                     foreach (var m in strongMonsters)
                     {
@@ -385,14 +385,14 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
                     foreach (var m in monsters)
                     {
                         if (m.Y + 1 != Console.WindowHeight)
-                            oldmonsters.Add(new(m.X, m.Y + 1));
+                            newMonsters.Add(new(m.X, m.Y + 1));
                         else
                             playerHealth--;
                     }
 
                     monsters.Clear();
-                    monsters = oldmonsters;
-                    oldmonsters = new List<Point>();
+                    monsters = newMonsters;
+                    newMonsters = new List<Point>();
                     monsterModify = false;
 
                 }
@@ -439,12 +439,12 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
         score = 0;
         diffculty = 1;
         monsters.Clear();
-        oldmonsters.Clear();
+        newMonsters.Clear();
         strongMonsters.Clear();
         newStrongMonsters.Clear();
         Ammos.Clear();
         AmmoCopies.Clear();
-        AmmoTouchEnemy.Clear();
+        AmmoTouchStrong.Clear();
         AmmoTouch.Clear();
 
         goto start;
