@@ -18,23 +18,20 @@ internal class Program // WHAT THE HELL! im soooo sorry, but my code's so messy.
         Assembly assembly = Assembly.GetExecutingAssembly();
         Stream mp3 = assembly.GetManifestResourceStream("ConsoleWar.exp.mp3");
         Stream bgm = assembly.GetManifestResourceStream("ConsoleWar.bgm.wav");
-        WaveChannel32? channel = null;
         DirectSoundOut speaker = new DirectSoundOut();
         DirectSoundOut BGMSpeaker = new DirectSoundOut();
 
         void Sound(Stream mp3)
         {
             mp3.Position = 0;
-            channel = new WaveChannel32(new Mp3FileReader(mp3));
-            speaker.Init(channel);
+            speaker.Init(new WaveChannel32(new Mp3FileReader(mp3)));
             speaker.Play();
         }
 
         void BGMplay()
         {
             bgm.Position = 0;
-            LoopStream _loop = new LoopStream(new WaveFileReader(bgm));
-            BGMSpeaker.Init(new WaveChannel32(_loop));
+            BGMSpeaker.Init(new WaveChannel32(new LoopStream(new WaveFileReader(bgm))));
             BGMSpeaker.Play();
         }
 
