@@ -4,7 +4,7 @@ using System.Threading;
 using NAudio.Wave;
 using Xunit;
 
-// The jobs of ../shared/jobs.md, each through the built program in a terminal.
+// What a player does with the game, each through the built program in a terminal.
 public class GameTests
 {
     private const string Menu = "P: Play\nH: How to play\nC: Credits\nR: Reset Stats\nX: Exit";
